@@ -102,6 +102,39 @@ namespace ILOG.Controls.Gantt.Data
 
         #endregion
 
+        /// <summary>
+        /// Sets the field of a property and raises its change when the value differs.
+        /// </summary>
+        internal void SetValue<V>(ref V field, V value, string name)
+        {
+            if (!EqualityComparer<V>.Default.Equals(field, value))
+            {
+                field = value;
+                OnPropertyChanged(name);
+            }
+        }
+
+        /// <summary>
+        /// Sets an end of a link (a constraint's activity, a reservation's activity or resource):
+        /// this item leaves the links list of the old end and joins the one of the new end.
+        /// </summary>
+        internal void SetLinkEnd<E>(ref E field, E value, Func<E, System.Collections.IList> links, string name) where E : class
+        {
+            if (field != value)
+            {
+                if (field != null)
+                {
+                    links(field).Remove(this);
+                }
+                field = value;
+                if (field != null)
+                {
+                    links(field).Add(this);
+                }
+                OnPropertyChanged(name);
+            }
+        }
+
         private List<Delegate> _delegatesRemoveDuringInvocation = new List<Delegate>();
     }
 

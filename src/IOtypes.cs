@@ -26,6 +26,30 @@ namespace ILOG.Controls.Gantt.Data
 	}
 
     /// <summary>
+    /// Link type of a constraint between two activities: which end of the predecessor
+    /// (the first word) bounds which end of the successor (the last word).
+    /// </summary>
+	public enum ConstraintType
+	{
+        /// <summary>
+        /// The successor starts after the predecessor ends.
+        /// </summary>
+		EndToStart,
+        /// <summary>
+        /// The successor starts after the predecessor starts.
+        /// </summary>
+		StartToStart,
+        /// <summary>
+        /// The successor ends after the predecessor ends.
+        /// </summary>
+		EndToEnd,
+        /// <summary>
+        /// The successor ends after the predecessor starts.
+        /// </summary>
+		StartToEnd
+	}
+
+    /// <summary>
     /// Activity constraint type
     /// </summary>
 	public enum ActivityConstraintType

@@ -198,7 +198,7 @@ namespace ILOG.Controls.Gantt.Data
 		/// The suffix is cut by length only and not compared, so the caller must have already
 		/// matched it; for example "2.5d" with suffix "d" parses "2.5" in the given culture.
 		/// </summary>
-		static double GetDoubleFromString(string s, string suffix, System.Globalization.CultureInfo info)
+		internal static double GetDoubleFromString(string s, string suffix, System.Globalization.CultureInfo info)
 		{
 			s = s.Substring(0, s.Length - suffix.Length);
 			return Double.Parse(s, info);

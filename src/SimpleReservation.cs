@@ -1,0 +1,36 @@
+namespace ILOG.Controls.Gantt.Data
+{
+    /// <summary>
+    /// The units of a resource that an activity of a SimpleGanttModel takes.
+    /// </summary>
+    public class SimpleReservation : GanttData
+    {
+        private SimpleActivity _activity;
+        private SimpleResource _resource;
+        private float _units = 1f;
+
+        /// <summary>
+        /// The activity; the reservation is in its Reservations.
+        /// </summary>
+        public SimpleActivity Activity
+        {
+            get { return _activity; }
+            set { SetLinkEnd(ref _activity, value, a => a._reservations, "Activity"); }
+        }
+
+        /// <summary>
+        /// The resource; the reservation is in its Reservations.
+        /// </summary>
+        public SimpleResource Resource
+        {
+            get { return _resource; }
+            set { SetLinkEnd(ref _resource, value, r => r._reservations, "Resource"); }
+        }
+
+        public float Units
+        {
+            get { return _units; }
+            set { SetValue(ref _units, value, "Units"); }
+        }
+    }
+}
