@@ -576,7 +576,7 @@ namespace ILOG.Controls.Gantt.Data
                         freeSlack = TimeUtil.Min(freeSlack, Calendar.WorkBetween(constraint.AddLag(activity.EarlyFinish), successor.LeveledEarlyStart));
                         break;
                     case ConstraintType.StartToStart:
-                        freeSlack = TimeUtil.Min(freeSlack, Calendar.WorkBetween(constraint.AddLag(activity.EarlyStart), successor.LeveledEarlyStart));
+                        freeSlack = TimeUtil.Min(freeSlack, Calendar.WorkBetween(constraint.AddLag(activity.LeveledEarlyStart), successor.LeveledEarlyStart));
                         break;
                     case ConstraintType.EndToEnd:
                         freeSlack = TimeUtil.Min(freeSlack, Calendar.WorkBetween(constraint.AddLag(activity.EarlyFinish), successor.EarlyFinish));
