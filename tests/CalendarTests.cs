@@ -42,6 +42,7 @@ public class CalendarTests
         var model = new ProjectSchedulingModel();
         var night = new WorkCalendar("Night");
         model.BaseCalendars.Add(night);
+        model.Resources.Add(new SchedulingResource { Name = "r" });
         Assert.Throws<ArgumentException>(() => model.BaseCalendars.Add(new WorkCalendar("Mine", night)));
         Assert.Throws<ArgumentException>(() => model.BaseCalendars.Remove(model.Calendar));
         Assert.True(model.BaseCalendars.Remove(night));

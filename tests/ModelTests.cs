@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using ILOG.Controls.Gantt.Data;
@@ -50,6 +51,41 @@ public class ModelTests
         Assert.Empty(model.Activities);
         Assert.Null(child.Parent);
         Assert.Empty(parent.Children);
+    }
+
+    [Fact]
+    public void SchedulingModelRemovalsCascadeToLinks()
+    {
+        var model = new ProjectSchedulingModel();
+        var parent = new SchedulingActivity();
+        var child = new SchedulingActivity { Parent = parent };
+        var other = new SchedulingActivity();
+        var resource = new SchedulingResource();
+        foreach (var a in new[] { parent, child, other })
+            model.Activities.Add(a);
+        model.Resources.Add(resource);
+        var link = new SchedulingConstraint { FromActivity = other, ToActivity = child };
+        var onChild = new SchedulingReservation { Activity = child, Resource = resource };
+        var onOther = new SchedulingReservation { Activity = other, Resource = resource };
+        model.Constraints.Add(link);
+        model.Reservations.Add(onChild);
+        model.Reservations.Add(onOther);
+        Assert.Same(model, link.GanttModel);
+
+        model.Activities.Remove(child);
+        Assert.Null(child.GanttModel);
+        Assert.Empty(parent.Children);
+        Assert.Empty(model.Constraints);
+        Assert.Null(link.GanttModel);
+        Assert.Null(link.FromActivity);
+        Assert.Empty(other.FromConstraints);
+        Assert.Same(onOther, model.Reservations.Single());
+        Assert.Null(onChild.Resource);
+
+        model.Resources.Remove(resource);
+        Assert.Empty(model.Reservations);
+        Assert.Null(onOther.Activity);
+        Assert.Empty(other.Reservations);
     }
 
     [Fact]
@@ -136,7 +172,10 @@ public class ModelTests
         Assert.False(leaf.IsAnAncestorOf(root));
         Assert.False(root.IsAnAncestorOf(root));
 
+        var changes = 0;
+        ((INotifyCollectionChanged)other.Children).CollectionChanged += (s, e) => changes++;
         leaf.Parent = other;
+        Assert.Equal(1, changes);
         Assert.Empty(branch.Children);
         Assert.Same(leaf, other.Children.Single());
         Assert.Equal(new[] { branch, other, leaf }, root.AllChildren);

@@ -263,6 +263,20 @@ public class SchedulingTests
         AssertDates(secondAfter, At(0, 8), At(0, 17));
     }
 
+    [Fact]
+    public void ActivityBoundToADateIsNotDelayed()
+    {
+        var bound = Activity(8);
+        bound.Constraint = ActivityConstraintType.StartOn;
+        bound.ConstraintDate = At(0, 8);
+        var free = Activity(8);
+        free.Priority = 10;
+        Resource(bound, free);
+        model.LevelResources();
+        AssertDates(bound, At(0, 8), At(0, 17));
+        AssertDates(free, At(1, 8), At(1, 17));
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
