@@ -48,6 +48,9 @@ namespace ILOG.Controls.Gantt.Data
 
         protected virtual void OnPropertyChanged(string name)
         {
+            // A handler may raise a change in turn; the nested dispatch leaves the outer one's
+            // flag and removals as they were.
+            bool nested = _invokingPropertyChanged;
             try
             {
                 _invokingPropertyChanged = true;
@@ -72,8 +75,9 @@ namespace ILOG.Controls.Gantt.Data
             {
                 // Reset even when a handler throws, so later removals are not recorded and skipped
                 // forever.
-                _invokingPropertyChanged = false;
-                _delegatesRemoveDuringInvocation.Clear();
+                _invokingPropertyChanged = nested;
+                if (!nested)
+                    _delegatesRemoveDuringInvocation.Clear();
             }
             // The model callback runs after all ordinary listeners, and it is skipped when a
             // handler throws.

@@ -196,11 +196,13 @@ namespace ILOG.Controls.Gantt.Data
             {
                 // Removing a key that is not present is a no-op for the dictionary.
                 inModel.Remove(item);
-                // Clearing the single callback slot detaches the item, so a provider item relays
-                // to only one model at a time.
+                // A provider item relays to only one model at a time: the single callback slot
+                // is cleared only when it holds this model's callback.
                 if (item is IPropertyChangedCallbackProvider)
                 {
-                    ((IPropertyChangedCallbackProvider)item).PropertyChangedCallback = null;
+                    var provider = (IPropertyChangedCallbackProvider)item;
+                    if (provider.PropertyChangedCallback == (EventHandler<PropertyChangedEventArgs>)GanttModel_PropertyChanged<T>)
+                        provider.PropertyChangedCallback = null;
                 }
                 else if (item is INotifyPropertyChanged)
                 {
@@ -211,25 +213,25 @@ namespace ILOG.Controls.Gantt.Data
         }
 
         /// <summary>
-        /// Routing is by runtime type, tested in this order. If type arguments overlap, e.g. the
-        /// same class for activities and resources, the first matching branch wins. T plays no part
-        /// in the routing.
+        /// Routing is by T, the item type of the collection the item was added to, so a change
+        /// reaches that collection even when type arguments share a base type. If two type
+        /// arguments are the same class, the first matching branch wins.
         /// </summary>
         void GanttModel_PropertyChanged<T>(object sender, PropertyChangedEventArgs e)
         {
-            if (sender is ACTIVITY)
+            if (typeof(T) == typeof(ACTIVITY))
             {
                 OnItemPropertyChanged(_activities, (ACTIVITY)sender, e.PropertyName);
             }
-            else if (sender is RESOURCE)
+            else if (typeof(T) == typeof(RESOURCE))
             {
                 OnItemPropertyChanged(_resources, (RESOURCE)sender, e.PropertyName);
             }
-            else if (sender is CONSTRAINT)
+            else if (typeof(T) == typeof(CONSTRAINT))
             {
                 OnItemPropertyChanged(_constraints, (CONSTRAINT)sender, e.PropertyName);
             }
-            else if (sender is RESERVATION)
+            else if (typeof(T) == typeof(RESERVATION))
             {
                 OnItemPropertyChanged(_reservations, (RESERVATION)sender, e.PropertyName);
             }

@@ -94,7 +94,8 @@ namespace ILOG.Controls.Gantt.Data
             var reservations = value as System.Collections.IEnumerable;
             if (reservations == null)
             {
-                return value.ToString();
+                // Null, e.g. before the data is loaded, shows as an empty label.
+                return value == null ? string.Empty : value.ToString();
             }
             else
             {

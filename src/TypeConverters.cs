@@ -73,8 +73,9 @@ namespace ILOG.Controls.Gantt.Data
 		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
 		{
 			// The value is cast without a check, so anything that is not a WorkCalendar fails here
-			// with an InvalidCastException.
-			if (destinationType == typeof(string))
+			// with an InvalidCastException. Null, for no calendar, goes to the base converter,
+			// which gives an empty string.
+			if (destinationType == typeof(string) && value != null)
 				return ((WorkCalendar)value).CalendarName;
 			return base.ConvertTo(context, culture, value, destinationType);
 		}

@@ -77,6 +77,8 @@ public class CalendarTests
         model.Activities.Add(activity);
 
         var converter = Context.Of(activity, "Calendar");
+        // An activity that works on the model's calendar shows no name.
+        Assert.Equal("", converter.ConvertTo(new Context(activity), null, activity.Calendar, typeof(string)));
         Assert.Same(night, converter.ConvertFrom(new Context(activity), null, "Night"));
         Assert.Equal("Night", converter.ConvertTo(night, typeof(string)));
         Assert.Same(model.Calendar, Context.Of(model, "Calendar").ConvertFrom(new Context(model), null, "Standard"));
