@@ -16,9 +16,9 @@ namespace ILOG.Controls.Gantt.Data
         private Dictionary<SchedulingActivity, SchedulingConstraint[]> _toConstraints = new Dictionary<SchedulingActivity, SchedulingConstraint[]>();
         private Dictionary<SchedulingActivity, int> _IDS = new Dictionary<SchedulingActivity, int>();
         private HashSet<SchedulingActivity> _invalidatedActivities = new HashSet<SchedulingActivity>();
-        private Dictionary<SchedulingActivity, IEnumerable<SchedulingActivity>> _cumululatedPredecessors = new Dictionary<SchedulingActivity, IEnumerable<SchedulingActivity>>();
+        private Dictionary<SchedulingActivity, IEnumerable<SchedulingActivity>> _cumulatedPredecessors = new Dictionary<SchedulingActivity, IEnumerable<SchedulingActivity>>();
         private HashSet<SchedulingActivity> _cumulatedPredComputed = new HashSet<SchedulingActivity>();
-        private Dictionary<SchedulingActivity, IEnumerable<SchedulingActivity>> _cumululatedSucessors = new Dictionary<SchedulingActivity, IEnumerable<SchedulingActivity>>();
+        private Dictionary<SchedulingActivity, IEnumerable<SchedulingActivity>> _cumulatedSuccessors = new Dictionary<SchedulingActivity, IEnumerable<SchedulingActivity>>();
         private Dictionary<SchedulingActivity, Dictionary<SchedulingResource, float>> _demands = new Dictionary<SchedulingActivity, Dictionary<SchedulingResource, float>>();
 
         public Scheduler(ProjectSchedulingModel model)
@@ -208,7 +208,7 @@ namespace ILOG.Controls.Gantt.Data
             if (activity == null)
                 return;
             InvalidateEarlyStartRec(activity);
-            foreach (SchedulingActivity successor in _cumululatedSucessors[activity])
+            foreach (SchedulingActivity successor in _cumulatedSuccessors[activity])
             {
                 InvalidateEarlyStartRec(successor);
             }
@@ -600,7 +600,7 @@ namespace ILOG.Controls.Gantt.Data
                 if (activity.Parent == null)
                     InitLeveling(activity, ref id);
             }
-            ComputeSucessors();
+            ComputeSuccessors();
             ComputePredecessors();
         }
 
@@ -625,8 +625,8 @@ namespace ILOG.Controls.Gantt.Data
         {
             _IDS.Clear();
             _demands.Clear();
-            _cumululatedSucessors.Clear();
-            _cumululatedPredecessors.Clear();
+            _cumulatedSuccessors.Clear();
+            _cumulatedPredecessors.Clear();
             _invalidatedActivities.Clear();
             _model._leveling = false;
         }
@@ -683,7 +683,7 @@ namespace ILOG.Controls.Gantt.Data
         private bool HasNonLeveledPred(SchedulingActivity activity, DateTime time, HashSet<SchedulingActivity> levelingActivities)
         {
             IEnumerable<SchedulingActivity> predecessors;
-            if (!_cumululatedPredecessors.TryGetValue(activity, out predecessors))
+            if (!_cumulatedPredecessors.TryGetValue(activity, out predecessors))
                 return false;
             // The test uses the raw _startTime field. It is true when some cumulated predecessor
             // still being leveled starts after the given time.
@@ -899,7 +899,7 @@ namespace ILOG.Controls.Gantt.Data
                                 {
                                     failed = true;
                                     failureDate = current;
-                                    ignoreFailure = _model.OnLeveling((float)(total - remaining) / (float)total, failed, failureDate, resource);
+                                    ignoreFailure = _model.OnLeveling((float)(total - remaining) / total, failed, failureDate, resource);
                                 }
                                 firstExceeding = i;
                                 break;
@@ -1015,7 +1015,7 @@ namespace ILOG.Controls.Gantt.Data
 
                     if (ignoreFailure)
                         failed = false;
-                    _model.OnLeveling((float)(total - remaining) / (float)total);
+                    _model.OnLeveling((float)(total - remaining) / total);
                 }
             }
             while (!failed && hasNext && remaining > 1);
@@ -1027,31 +1027,31 @@ namespace ILOG.Controls.Gantt.Data
             EndLeveling();
         }
 
-        private void ComputeSucessors()
+        private void ComputeSuccessors()
         {
-            _cumululatedSucessors.Clear();
+            _cumulatedSuccessors.Clear();
             foreach (SchedulingActivity activity in _model.Activities)
             {
                 if (activity.Parent == null)
-                    ComputeSucessors(activity);
+                    ComputeSuccessors(activity);
             }
         }
 
-        private void ComputeSucessors(SchedulingActivity activity)
+        private void ComputeSuccessors(SchedulingActivity activity)
         {
             // The map doubles as the visited set, so shared successors are computed only once. A
             // cycle would cause endless recursion.
-            if (_cumululatedSucessors.ContainsKey(activity))
+            if (_cumulatedSuccessors.ContainsKey(activity))
                 return;
 
             HashSet<SchedulingActivity> successors = new HashSet<SchedulingActivity>();
             foreach (SchedulingActivity child in activity.Children)
             {
-                ComputeSucessors(child);
+                ComputeSuccessors(child);
                 successors.Add(child);
                 // The cumulated successors hold children and all their successors, so invalidating
                 // an activity also covers its subtree and everything after it.
-                foreach (SchedulingActivity item in _cumululatedSucessors[child])
+                foreach (SchedulingActivity item in _cumulatedSuccessors[child])
                 {
                     successors.Add(item);
                 }
@@ -1059,19 +1059,19 @@ namespace ILOG.Controls.Gantt.Data
             foreach (SchedulingConstraint constraint in GetFromConstraints(activity))
             {
                 SchedulingActivity successor = constraint.ToActivity;
-                ComputeSucessors(successor);
+                ComputeSuccessors(successor);
                 successors.Add(successor);
-                foreach (SchedulingActivity item in _cumululatedSucessors[successor])
+                foreach (SchedulingActivity item in _cumulatedSuccessors[successor])
                 {
                     successors.Add(item);
                 }
             }
-            _cumululatedSucessors[activity] = successors;
+            _cumulatedSuccessors[activity] = successors;
         }
 
         private void ComputePredecessors()
         {
-            _cumululatedPredecessors.Clear();
+            _cumulatedPredecessors.Clear();
             _cumulatedPredComputed.Clear();
             foreach (SchedulingActivity activity in _model.Activities)
             {
@@ -1091,7 +1091,7 @@ namespace ILOG.Controls.Gantt.Data
             {
                 ComputePredecessors(child);
                 predecessors.Add(child);
-                if (_cumululatedPredecessors.TryGetValue(child, out items))
+                if (_cumulatedPredecessors.TryGetValue(child, out items))
                 {
                     foreach (SchedulingActivity item in items)
                     {
@@ -1104,7 +1104,7 @@ namespace ILOG.Controls.Gantt.Data
                 SchedulingActivity predecessor = constraint.FromActivity;
                 ComputePredecessors(predecessor);
                 predecessors.Add(predecessor);
-                if (_cumululatedPredecessors.TryGetValue(predecessor, out items))
+                if (_cumulatedPredecessors.TryGetValue(predecessor, out items))
                 {
                     foreach (SchedulingActivity item in items)
                     {
@@ -1116,13 +1116,13 @@ namespace ILOG.Controls.Gantt.Data
             // Only activities with predecessors get an entry. A missing entry means none, which
             // both lookup methods treat as false.
             if (predecessors.Count != 0)
-                _cumululatedPredecessors[activity] = predecessors;
+                _cumulatedPredecessors[activity] = predecessors;
         }
 
         public bool IsPredecessor(SchedulingActivity predecessor, SchedulingActivity activity)
         {
             IEnumerable<SchedulingActivity> predecessors;
-            if (!_cumululatedPredecessors.TryGetValue(activity, out predecessors))
+            if (!_cumulatedPredecessors.TryGetValue(activity, out predecessors))
                 return false;
             return predecessors.Any(pred => pred == predecessor);
         }
