@@ -26,8 +26,7 @@ namespace ILOG.Controls.Gantt.Data
             chart.ConstraintsSource = model.Constraints;
             // The explicit Source makes the binding read Calendar from the model itself, not from
             // the chart's DataContext.
-            var b = new System.Windows.Data.Binding("Calendar") { Source = model };
-            chart.SetBinding(GanttChart.GridCalendarProperty, b);
+            chart.SetBinding(GanttChart.GridCalendarProperty, new Binding("Calendar") { Source = model });
         }
 
         public static void InitializeFrom(this ScheduleChart chart, ProjectSchedulingModel model)
@@ -36,10 +35,8 @@ namespace ILOG.Controls.Gantt.Data
             chart.ItemsSource = model.Resources;
             // The bars of each row come from a property named Reservations, so the resource type
             // must expose one.
-            var tib = new Binding("Reservations");
-            chart.TimeItemsBinding = tib;
-            var b = new System.Windows.Data.Binding("Calendar") { Source = model };
-            chart.SetBinding(HierarchyChart.GridCalendarProperty, b);
+            chart.TimeItemsBinding = new Binding("Reservations");
+            chart.SetBinding(HierarchyChart.GridCalendarProperty, new Binding("Calendar") { Source = model });
         }
 
         /// <summary>
@@ -59,8 +56,7 @@ namespace ILOG.Controls.Gantt.Data
         {
             InitializeFrom(chart, "SimpleGanttModelTemplateForScheduleChart.xaml");
             chart.ItemsSource = model.Resources;
-            var tib = new Binding("Reservations");
-            chart.TimeItemsBinding = tib;
+            chart.TimeItemsBinding = new Binding("Reservations");
 
         }
 
