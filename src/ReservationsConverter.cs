@@ -25,7 +25,7 @@ namespace ILOG.Controls.Gantt.Data
             // "(50%)" under en-US; the exact text depends on the current culture.
             StringBuilder sb = new StringBuilder();
             bool first = true;
-            foreach (var activobj in reservations)
+            foreach (var item in reservations)
             {
                 // A comma is written before every item but the first, even when the item writes no
                 // name, so a null resource leaves an empty slot between commas.
@@ -37,7 +37,7 @@ namespace ILOG.Controls.Gantt.Data
                 {
                     first = false;
                 }
-                SimpleReservation sr = activobj as SimpleReservation;
+                SimpleReservation sr = item as SimpleReservation;
                 if (sr != null)
                 {
                     if (resources && sr.Resource != null)
@@ -57,7 +57,7 @@ namespace ILOG.Controls.Gantt.Data
                 }
                 else
                 {
-                    SchedulingReservation a = activobj as SchedulingReservation;
+                    SchedulingReservation a = item as SchedulingReservation;
                     if (a != null)
                     {
                         if (resources && a.Resource != null)
@@ -76,7 +76,7 @@ namespace ILOG.Controls.Gantt.Data
                     else
                     {
                         // Items of any other type fall back to ToString.
-                        sb.Append(activobj.ToString());
+                        sb.Append(item.ToString());
                     }
                 }
             }
